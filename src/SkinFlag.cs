@@ -1,0 +1,11 @@
+using System;
+
+namespace BelmeZa
+{
+	[Flags]
+	public enum SkinFlag : byte
+	{
+		Common = 1,
+		Feature = 2
+	}
+}

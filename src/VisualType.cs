@@ -1,0 +1,8 @@
+namespace BelmeZa
+{
+	public enum VisualType : byte
+	{
+		Armature,
+		Image
+	}
+}
