@@ -4,7 +4,7 @@ namespace BelmeZa
 {
 	/// <summary>
 	/// Timeline sets and clears these bits with bitwise operations, so each value must stay a
-	/// distinct bit.
+	/// distinct bit; DeathUpdate and Hidden are other names of Unused and SlotHidden.
 	/// </summary>
 	[Flags]
 	public enum BoneFlag : ushort
@@ -19,6 +19,10 @@ namespace BelmeZa
 		ColorChanged = 128,
 		NeedUpdate = 256,
 		SlotHidden = 512,
-		Unused = 1024
+		Unused = 1024,
+		DeathUpdate = Unused,
+		Hidden = SlotHidden,
+		IsSurfaceBone = 2048,
+		HasShear = 4096
 	}
 }

@@ -11,6 +11,7 @@ namespace BelmeZa
 		TweenScale = 1,
 		Visible = 2,
 		Color = 4,
-		Identity = 8
+		Identity = 8,
+		NoTransform = Identity
 	}
 }

@@ -572,6 +572,16 @@ namespace BelmeZa
 			for (var i = 0; i < actBones.Length; ++i)
 			{
 				actBones[i].Update(actBones, ref actJoints[i], ref actSlots[i], boneFlags[i]);
+				// A bone that blends colour turns the skeleton to the colour path once: the mesh is
+				// rebuilt with colour buffers and Color materials. A changed colour is uploaded.
+				if ((boneFlags[i] & BoneFlag.BlendEnabled) != 0 && (flags[skeletonId] & SkeletonFlag.NeedTransformColor) == 0)
+				{
+					flags[skeletonId] |= SkeletonFlag.NeedTransformColor | dirtyFlags;
+				}
+				if ((boneFlags[i] & BoneFlag.ColorChanged) != 0)
+				{
+					flags[skeletonId] |= SkeletonFlag.ColorModified;
+				}
 			}
 		}
 
@@ -622,12 +632,12 @@ namespace BelmeZa
 		internal void PrepareMesh(int skeletonId)
 		{
 			SkeletonFlag flag = flags[skeletonId];
-			SkeletonFlag maskFlag = flag & dirtyFlags;
+			SkeletonFlag maskFlag = flag & inheritFlags;
 			if (maskFlag != 0)
 			{
 				var parentId = movieClips[skeletonId].parentId;
-				// 65535 means no parent. Dirty bits and the vertex count bubble up, so the parent
-				// rebuilds the slot that embeds this child.
+				// 65535 means no parent. Dirty bits, the colour path and the vertex count bubble up,
+				// so the parent rebuilds the slot that embeds this child.
 				if (parentId != 65535)
 				{
 					flags[parentId] |= maskFlag;
@@ -873,9 +883,9 @@ namespace BelmeZa
 			{
 				throw new Exception("Missing shader variant " + test + "/" + type + "/" + blend + " for shader ID " + shaderId);
 			}
-			var mat = new Material(sh);
-			mat.mainTexture = texture;
-			return materials[key] = mat;
+			material = new Material(sh);
+			material.mainTexture = texture;
+			return materials[key] = material;
 		}
 		#region library
 		public byte GetLibraryId(MovieClipLibrary library)

@@ -5,7 +5,7 @@ using WholeFlag = BelmeZa.SkeletonFlag;
 using Debug = BelmeZa.Logging.Debug;
 
 using BlendMode = BelmeZa.MovieClipSystem.ShaderBlend;
-using VisualType = BelmeZa.MovieClipSystem.ShaderType;
+using ShaderType = BelmeZa.MovieClipSystem.ShaderType;
 using ZTest = BelmeZa.MovieClipSystem.ShaderZTest;
 
 namespace BelmeZa {
@@ -39,7 +39,7 @@ namespace BelmeZa {
 
 		internal VisualFlag flags;
 		internal BlendMode blend;
-        internal VisualType type;
+        internal ShaderType type;
         internal ZTest ztest;
 
 		#endregion
@@ -150,11 +150,11 @@ namespace BelmeZa {
 				uvs = new Vector2[numVertices];
 
 				if ((flags & WholeFlag.NeedTransformColor) != 0) {
-					type = VisualType.Color;
+					type = ShaderType.Color;
 					colorMultipliers = new List<Vector4>(new Vector4[numVertices]);
 					colorOffsets = new List<Vector4>(new Vector4[numVertices]);
 				} else {
-					type = VisualType.Basic;
+					type = ShaderType.Basic;
 					colorMultipliers = null;
 					colorOffsets = null;
 				}

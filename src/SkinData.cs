@@ -6,14 +6,14 @@ namespace BelmeZa {
 		public SkinFlag flags;
 
 		/// <summary>
-		/// True when IS_COMMON is set in flags.
+		/// True when Common is set in flags.
 		/// </summary>
 		public bool common {
-			get { return (flags & SkinFlag.IS_COMMON) != 0; }
+			get { return (flags & SkinFlag.Common) != 0; }
 		}
 
 		public bool feature {
-			get { return (flags & SkinFlag.IS_FEATURE) != 0; }
+			get { return (flags & SkinFlag.Feature) != 0; }
 		}
 	}
 }

@@ -1,0 +1,53 @@
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+
+namespace BelmeZa
+{
+	/// <summary>
+	/// Feature skins stand after the regular skins; commonSkin is 0xff when there is none.
+	/// </summary>
+	[Serializable]
+	public class ArmatureData : ISerializationCallbackReceiver
+	{
+		public BoneData[] bones;
+		public SkinData[] skins;
+		public AnimData[] anims;
+		public byte commonSkin = 0xff;
+
+		public IDictionary<string, byte> boneLookup;
+		public IDictionary<string, byte> skinLookup;
+		public IDictionary<string, byte> featLookup;
+		public IDictionary<string, byte> animLookup;
+
+		/// <summary>
+		/// The four lookups back to back, each ended by an empty entry, as Unpack reads them.
+		/// </summary>
+		[SerializeField]
+		private string[] lookupData;
+
+		public void OnBeforeSerialize()
+		{
+			int i = 0;
+			lookupData = new string[boneLookup.Count + skinLookup.Count + featLookup.Count + animLookup.Count + 3];
+			foreach (IDictionary<string, byte> lookup in new[] { boneLookup, skinLookup, featLookup, animLookup })
+			{
+				SkeletonUtilities.Pack(lookupData, lookup, ref i);
+				if (i < lookupData.Length)
+				{
+					lookupData[i++] = string.Empty;
+				}
+			}
+		}
+
+		public void OnAfterDeserialize()
+		{
+			int i = 0;
+			SkeletonUtilities.Unpack(lookupData, out boneLookup, ref i);
+			SkeletonUtilities.Unpack(lookupData, out skinLookup, ref i);
+			SkeletonUtilities.Unpack(lookupData, out featLookup, ref i);
+			SkeletonUtilities.Unpack(lookupData, out animLookup, ref i);
+			lookupData = null;
+		}
+	}
+}
