@@ -55,7 +55,7 @@ namespace BelmeZa.Tests
 			clip.FrameEvent += (sender, name) => events.Add(sender.skeletonName + " FrameEvent:" + name);
 		}
 
-		protected static void Run(int frames, float deltaTime = 0.1f)
+		protected static void Run(int frames, float deltaTime = 0.125f)
 		{
 			for (int i = 0; i < frames; ++i)
 			{

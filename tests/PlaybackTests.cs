@@ -1,0 +1,206 @@
+using System.Linq;
+using BelmeZa.Example;
+using Xunit;
+
+namespace BelmeZa.Tests
+{
+	/// <summary>
+	/// Playback control, events and time scale.
+	/// </summary>
+	public class PlaybackTests : Stage
+	{
+		[Fact]
+		public void GotoAndPlayTakesALabelOrAnIdADurationAndPlayTimes()
+		{
+			RuntimeMovieClip clip = StartHero();
+			clip.GotoAndPlay("walk", 0f, 1200f, 1);
+			Assert.Equal(1, clip.animDataId);
+			Assert.Equal(0.5f, clip.originalTimeScale);
+			Assert.Equal(1, clip.totalPlayTimes);
+			Run(4);
+			Assert.Equal(250, clip.currentTimeMilSec);
+
+			clip.GotoAndPlay(0);
+			Assert.Equal(0, clip.animDataId);
+			Assert.Equal(0, clip.totalPlayTimes);
+			Assert.Equal(1f, clip.timeScale);
+		}
+
+		[Fact]
+		public void AFadeInBlendsTheBonesBeforeTimeMoves()
+		{
+			RuntimeMovieClip clip = StartHero();
+			clip.GotoAndPlay("walk", 0.25f);
+			Run(1);
+			// Halfway from body's idle pose (x 0) to walk's first frame (x 10).
+			Assert.Equal(5f, system.GetJoints(clip.skeletonId)[1].transform.x);
+			Assert.Equal(-1, clip.currentTimeMilSec);
+			Run(1);
+			Assert.Equal(125, clip.currentTimeMilSec);
+		}
+
+		[Fact]
+		public void ChildrenFollowTheParentsAnimationOrRestartTheirOwn()
+		{
+			RuntimeMovieClip clip = StartHero();
+			MovieClipSkeleton gem = clip.FindChildSkeleton("gem");
+			Run(2);
+			int gemTime = gem.currentTimeMilSec;
+
+			// gem has no walk: it goes on with its idle.
+			clip.GotoAndPlay("walk");
+			Run(1);
+			Assert.Equal(gemTime + 125, gem.currentTimeMilSec);
+
+			clip.GotoAndPlay("walk", actionOnChildren: ActionOnChildren.RestartAllAnims);
+			Run(1);
+			Assert.Equal(125, gem.currentTimeMilSec);
+
+			clip.GotoAndPlay("idle", actionOnChildren: ActionOnChildren.None);
+			Run(1);
+			Assert.Equal(250, gem.currentTimeMilSec);
+			clip.GotoAndPlay("idle");
+			Run(1);
+			Assert.Equal(125, gem.currentTimeMilSec);
+		}
+
+		[Fact]
+		public void SynchronisedChildrenRestartOnEachLoopUntilTheNextGotoAndPlay()
+		{
+			RuntimeMovieClip clip = StartHero();
+			Record(clip.FindChildSkeleton("gem"));
+			clip.GotoAndPlay("idle", actionOnChildren: ActionOnChildren.None, synchChildren: new[] { "gem", "nobody" });
+			Run(17);
+			Assert.Equal(2, events.Count(e => e == "gem Started"));
+
+			clip.GotoAndPlay("idle", actionOnChildren: ActionOnChildren.None);
+			Run(17);
+			Assert.Equal(2, events.Count(e => e == "gem Started"));
+		}
+
+		[Fact]
+		public void GotoAndStopSeeksAndHolds()
+		{
+			RuntimeMovieClip clip = StartHero();
+			clip.GotoAndStop("walk", 300);
+			Assert.Equal(1, clip.animDataId);
+			Assert.Equal(300, clip.currentTimeMilSec);
+			Assert.False(clip.isPlaying);
+			Assert.Equal(-10f, system.GetJoints(clip.skeletonId)[1].transform.x);
+			Run(2);
+			Assert.Equal(300, clip.currentTimeMilSec);
+
+			clip.GotoAndStop("walk", normalizedTime: 0.25f);
+			Assert.Equal(150, clip.currentTimeMilSec);
+			Assert.Equal(10f, system.GetJoints(clip.skeletonId)[1].transform.x);
+
+			clip.Play();
+			Run(1);
+			Assert.Equal(275, clip.currentTimeMilSec);
+			// Play on a playing clip restarts its animation.
+			clip.Play();
+			Run(1);
+			Assert.Equal(125, clip.currentTimeMilSec);
+		}
+
+		[Fact]
+		public void StopHaltsTheClipAndItsChildren()
+		{
+			RuntimeMovieClip clip = StartHero();
+			MovieClipSkeleton gem = clip.FindChildSkeleton("gem");
+			clip.Stop();
+			Run(2);
+			Assert.False(clip.isPlaying);
+			Assert.False(gem.isPlaying);
+			Assert.Equal(0, clip.currentTimeMilSec);
+		}
+
+		[Fact]
+		public void PrevAndNextAnimWrap()
+		{
+			RuntimeMovieClip clip = StartHero();
+			clip.NextAnim();
+			Assert.Equal(1, clip.animDataId);
+			clip.NextAnim();
+			Assert.Equal(0, clip.animDataId);
+			clip.PrevAnim();
+			Assert.Equal(1, clip.animDataId);
+			Assert.True(clip.isPlaying);
+
+			clip.Stop();
+			clip.PrevAnim();
+			Assert.Equal(0, clip.animDataId);
+			Assert.False(clip.isPlaying);
+		}
+
+		[Fact]
+		public void EventsFollowTheMainTimeline()
+		{
+			RuntimeMovieClip clip = StartHero();
+			Run(8);
+			Assert.Equal(new[] { "hero Started", "hero FrameEvent:step", "hero LoopCompleted" }, events);
+
+			events.Clear();
+			clip.GotoAndPlay("walk");
+			Run(10);
+			Assert.Equal(new[] { "hero Started", "hero LoopCompleted", "hero Completed" }, events);
+		}
+
+		[Fact]
+		public void ANegativeTimeScalePlaysBackward()
+		{
+			RuntimeMovieClip clip = StartHero();
+			clip.timeScale = -1f;
+			clip.GotoAndPlay("idle");
+			Run(3);
+			Assert.Equal(625, clip.currentTimeMilSec);
+			Run(2);
+			Assert.Equal(new[] { "hero Started", "hero Started", "hero FrameEvent:step" }, events);
+		}
+
+		[Fact]
+		public void AKeyframesActionPlaysThatAnimation()
+		{
+			MovieClipLibrary library = SampleLibrary.Build();
+			library.skeletons.armatures[0].anims[1].timelines[0].frames[1].action = "idle";
+			RuntimeMovieClip clip = StartHero(library: library);
+			clip.GotoAndPlay("walk");
+			Run(2);
+			Assert.Equal(1, clip.animDataId);
+			Run(1);
+			Assert.Equal(0, clip.animDataId);
+		}
+
+		[Fact]
+		public void ALockedTimeScaleReachesChildrenAndOutlivesGotoAndPlay()
+		{
+			RuntimeMovieClip clip = StartHero();
+			MovieClipSkeleton gem = clip.FindChildSkeleton("gem");
+			clip.timeScale = 2f;
+			Assert.True(clip.isTimeScaleLocked);
+			Assert.Equal(2f, gem.timeScale);
+			clip.GotoAndPlay("walk", 0f, 1200f);
+			Assert.Equal(2f, clip.timeScale);
+			Run(1);
+			Assert.Equal(250, clip.currentTimeMilSec);
+
+			clip.ResetTimeScale();
+			Assert.False(clip.isTimeScaleLocked);
+			Assert.Equal(0.5f, clip.timeScale);
+			Assert.Equal(1f, gem.timeScale);
+
+			clip.applyTimeScaleOnChildrens = false;
+			clip.timeScale = 3f;
+			Assert.Equal(1f, gem.timeScale);
+		}
+
+		[Fact]
+		public void TheSystemsTimeScaleScalesEveryClip()
+		{
+			RuntimeMovieClip clip = StartHero();
+			system.timeScale = 0.5f;
+			Run(2);
+			Assert.Equal(125, clip.currentTimeMilSec);
+		}
+	}
+}
