@@ -21,7 +21,7 @@ namespace BelmeZa
 		public IDictionary<string, byte> animLookup;
 
 		/// <summary>
-		/// The four lookups back to back, each ended by an empty entry, as Unpack reads them.
+		/// The four lookups back to back, each ended by an empty entry, where Unpack stops.
 		/// </summary>
 		[SerializeField]
 		private string[] lookupData;
@@ -29,14 +29,11 @@ namespace BelmeZa
 		public void OnBeforeSerialize()
 		{
 			int i = 0;
-			lookupData = new string[boneLookup.Count + skinLookup.Count + featLookup.Count + animLookup.Count + 3];
+			lookupData = new string[boneLookup.Count + skinLookup.Count + featLookup.Count + animLookup.Count + 4];
 			foreach (IDictionary<string, byte> lookup in new[] { boneLookup, skinLookup, featLookup, animLookup })
 			{
 				SkeletonUtilities.Pack(lookupData, lookup, ref i);
-				if (i < lookupData.Length)
-				{
-					lookupData[i++] = string.Empty;
-				}
+				lookupData[i++] = string.Empty;
 			}
 		}
 

@@ -12,6 +12,7 @@ namespace BelmeZa
         /// The "no skeleton" id: a slot that shows an image, a visual that is not a nested clip.
         /// </summary>
         public const ushort NULL_ID = ushort.MaxValue;
+
         private RuntimeMovieClipFlag flags;
         private static TaggedLogger m_Logger = TaggedLogger.Get(typeof(MovieClipSkeleton).ToString());
         internal ushort parentId = ushort.MaxValue;

@@ -3,8 +3,8 @@ using System;
 namespace BelmeZa
 {
 	/// <summary>
-	/// Each name below a distinct bit of a uint. A name given as another stands for that same bit:
-	/// the mesh's dirty bits (SlotDirty, TexCoordDirty, ColorDirty, SubMeshDirty) are read under
+	/// Each value is a distinct bit of a uint; a name set to another name is that same bit. The
+	/// mesh's dirty bits (SlotDirty, TexCoordDirty, ColorDirty, SubMeshDirty) are also read under
 	/// the names of what changed.
 	/// </summary>
 	[Flags]

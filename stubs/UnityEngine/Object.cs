@@ -1,9 +1,7 @@
-// Stand-in for the Unity engine's object model: objects, components and the host's calls to
-// Awake, OnEnable, OnDisable and OnDestroy, made by name as Unity makes them.
+// Stand-in for the Unity engine's object model: objects and components, with the host's calls to
+// Awake, OnEnable, OnDisable and OnDestroy.
 using System;
 using System.Collections.Generic;
-using System.Reflection;
-using System.Runtime.ExceptionServices;
 
 namespace UnityEngine
 {
@@ -197,93 +195,6 @@ namespace UnityEngine
 		public static T CreateInstance<T>() where T : ScriptableObject, new()
 		{
 			return new T();
-		}
-	}
-
-	/// <summary>
-	/// The host's part: runs frames and ends play.
-	/// </summary>
-	public static class Host
-	{
-		private static readonly HashSet<Component> started = new HashSet<Component>();
-
-		/// <summary>
-		/// Runs one frame: Start once on each enabled component not started yet (also those that
-		/// another Start adds), then LateUpdate on the enabled ones.
-		/// </summary>
-		public static void RunFrame(float deltaTime)
-		{
-			Time.deltaTime = deltaTime;
-			List<Behaviour> starting;
-			do
-			{
-				starting = LiveBehaviours().FindAll(b => b.enabled && started.Add(b));
-				foreach (Behaviour behaviour in starting)
-				{
-					if (!behaviour.destroyed)
-					{
-						Call(behaviour, "Start");
-					}
-				}
-			} while (starting.Count > 0);
-			foreach (Behaviour behaviour in LiveBehaviours())
-			{
-				if (behaviour.enabled && !behaviour.destroyed && started.Contains(behaviour))
-				{
-					Call(behaviour, "LateUpdate");
-				}
-			}
-		}
-
-		/// <summary>
-		/// Ends play as quitting does: every live object is destroyed.
-		/// </summary>
-		public static void Quit()
-		{
-			foreach (GameObject gameObject in GameObject.live.ToArray())
-			{
-				Object.DestroyImmediate(gameObject);
-			}
-			started.Clear();
-		}
-
-		private static List<Behaviour> LiveBehaviours()
-		{
-			List<Behaviour> behaviours = new List<Behaviour>();
-			foreach (GameObject gameObject in GameObject.live.ToArray())
-			{
-				foreach (Component component in gameObject.components)
-				{
-					if (component is Behaviour)
-					{
-						behaviours.Add((Behaviour)component);
-					}
-				}
-			}
-			return behaviours;
-		}
-
-		/// <summary>
-		/// Calls the most derived parameterless method of that name, whatever its access.
-		/// </summary>
-		internal static void Call(object target, string methodName)
-		{
-			for (Type type = target.GetType(); type != null; type = type.BaseType)
-			{
-				MethodInfo method = type.GetMethod(methodName, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly, null, Type.EmptyTypes, null);
-				if (method != null)
-				{
-					try
-					{
-						method.Invoke(target, null);
-					}
-					catch (TargetInvocationException e)
-					{
-						ExceptionDispatchInfo.Capture(e.InnerException).Throw();
-					}
-					return;
-				}
-			}
 		}
 	}
 }
