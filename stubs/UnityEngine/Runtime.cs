@@ -58,11 +58,6 @@ namespace UnityEngine
 			Write(LogType.Error, message, context);
 		}
 
-		public static void LogException(Exception exception, Object context = null)
-		{
-			Write(LogType.Exception, exception, context);
-		}
-
 		private static void Write(LogType type, object message, Object context)
 		{
 			Console.WriteLine(context == null ? "[{0}] {1}" : "[{0}] {1} ({2})", type, message, context == null ? null : context.name);
