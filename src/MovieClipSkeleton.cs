@@ -274,6 +274,7 @@ namespace BelmeZa
                 {
                     if (slotDatas[slotDataId].parentId == slotId)
                     {
+                        slots[slotId].ReleaseVisuals();
                         slots[slotId] = default(Slot);
                         slots[slotId].Init(slotId, this.skeletonId, ref slotDatas[slotDataId], atlas);
                         timelines[slotId].Init();
@@ -288,6 +289,7 @@ namespace BelmeZa
                 // stack. A full skin switch clears every slot it does not define.
                 if (notInSkin && !customize)
                 {
+                    slots[slotId].ReleaseVisuals();
                     timelines[slotId].Disable(ref boneFlags[slotId]);
                     slots[slotId].currentDisplay = -1;
                     slots[slotId].numVertices = 0;

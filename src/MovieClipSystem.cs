@@ -622,9 +622,10 @@ namespace BelmeZa
 
 		internal void ReorderSlots(int skeletonId)
 		{
-			// The flag is cleared before sorting. The comparer reads the z order from the
-			// skeleton's slots, and orders holds slot indices.
-			flags[skeletonId] &= ~SkeletonFlag.SlotOrderDirty;
+			// The flag is cleared before sorting, and the mesh is rebuilt: its quads now show other
+			// slots. The comparer reads the z order from the skeleton's slots, and orders holds
+			// slot indices.
+			flags[skeletonId] = (flags[skeletonId] & ~SkeletonFlag.SlotOrderDirty) | dirtyFlags;
 			slotCompare.slots = slots[skeletonId];
 			Array.Sort(orders[skeletonId], slotCompare);
 		}
@@ -719,13 +720,15 @@ namespace BelmeZa
 			flags[skeletonId] |= dirty;
 		}
 
+		private static readonly MovieClipSkeleton.FrameEventHandler onAction = (mc, label) => mc.GotoAndPlay(label);
+
 		internal void ArriveAtFrame(ref Joint j, ref FrameData frame)
 		{
 			slots[j.skeletonId][j.boneId].ArriveAtFrame(ref flags[j.skeletonId], ref bones[j.skeletonId][j.boneId], boneFlags[j.skeletonId][j.boneId], ref frame);
 
 			if (frame.action.Length > 0)
 			{
-				movieClips[j.skeletonId].GotoAndPlay(frame.action);
+				AddFrameEvent(j.skeletonId, frame.action, onAction);
 			}
 		}
 
@@ -751,7 +754,7 @@ namespace BelmeZa
 			if (shaderId != visuals[skeletonId].shaderId)
 			{
 				visuals[skeletonId].shaderId = shaderId;
-				flags[skeletonId] |= SkeletonFlag.ShaderChanged;
+				flags[skeletonId] |= SkeletonFlag.ShaderChanged | dirtyFlags;
 			}
 		}
 
@@ -1138,6 +1141,7 @@ namespace BelmeZa
 			{
 				actJoints[i].Init(skeletonId, i);
 				actBones[i].Init(ref boneData[i], ref boneFlags[i]);
+				tl[i].Init();
 
 				bool noSlot = true;
 				// A bone takes the first slot whose parentId matches it. Bones without a slot get
@@ -1156,10 +1160,6 @@ namespace BelmeZa
 				{
 					tl[i].Disable(ref boneFlags[i]);
 					actSlots[i].currentDisplay = -1;
-				}
-				else
-				{
-					tl[i].Init();
 				}
 			}
 			numBones += (ushort)boneData.Length;

@@ -102,7 +102,7 @@ namespace BelmeZa {
 				timeScale = timeScale_;
 			}
 			
-			flags &= ~SkeletonFlag.Completed;
+			flags &= ~(SkeletonFlag.Completed | SkeletonFlag.NeedSeekUpdate);
 			
 			currentFrameIndex = -1;
 			currentPlayTimes = -1;
@@ -129,7 +129,7 @@ namespace BelmeZa {
 
 		private void UpdateTimelineStateList(Timeline[] timelines, Joint[] joints, BoneFlag[] boneFlags, Slot[] slots, TimeData[] data, float tweenEasing, ref SkeletonFlag flags)
 		{
-			flags |= (SkeletonFlag.NeedFirstMeshUpdate | SkeletonFlag.NeedCalculateBounds | SkeletonFlag.NeedMeshUpdate | SkeletonFlag.NeedSortUpdate);
+			flags |= (SkeletonFlag.NeedFirstMeshUpdate | SkeletonFlag.NeedCalculateBounds | SkeletonFlag.NeedMeshUpdate | SkeletonFlag.NeedSortUpdate | MovieClipSystem.dirtyFlags);
 			bool newAutoTween = (flags & SkeletonFlag.AutoTween) != 0;
 			// Bones without a timeline in this anim are hidden, and any child skeleton attached to
 			// their slot is disabled.

@@ -116,6 +116,7 @@ namespace BelmeZa {
 				if (current == -1)
 					throw new System.Exception($"Missing visual for region ID {currentRegionId}");
 
+				atlas_ = atlas_ ?? visuals[current].atlas;
 				visuals[current].atlas = atlas_;
 				visuals[current].texWidth = checked((ushort) atlas_.texture.width);
 				visuals[current].texHeight = checked((ushort) atlas_.texture.height);
@@ -181,6 +182,25 @@ namespace BelmeZa {
 				flags |= (Flag.MaterialModified | Flag.TransformModified);
 
 			flags |= Flag.UVModified;
+		}
+
+		/// <summary>
+		/// Deletes the nested clips of the visuals, before a skin re-inits or empties the slot. A
+		/// slot that was never inited has no visuals.
+		/// </summary>
+		internal void ReleaseVisuals() {
+			if (visuals == null)
+				return;
+
+			foreach (var visual in visuals) {
+				if (visual.regionId == MovieClipSkeleton.NULL_ID) {
+					var child = MovieClipSystem.instance.GetMovieClip(visual.skeletonId);
+					Disable(child);
+					Object.Destroy(child);
+				}
+			}
+			visuals = null;
+			skeletonId = MovieClipSkeleton.NULL_ID;
 		}
 
 		static void Disable(MovieClipSkeleton target) {

@@ -156,6 +156,11 @@ namespace BelmeZa
 			if ((int)(this.frames[0].flags & FrameDataFlag.Color) == 0)
 			{
 				flags &= (BoneFlag)(~BoneFlag.BlendEnabled);
+				if (!ColorTransform.originalColor.IsEqual(ref joint.color))
+				{
+					flags |= BoneFlag.ColorChanged;
+					joint.color = ColorTransform.originalColor;
+				}
 			}
 			else
 			{

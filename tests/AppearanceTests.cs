@@ -42,6 +42,26 @@ namespace BelmeZa.Tests
 		}
 
 		[Fact]
+		public void ASkinSwitchReleasesTheNestedClipsOfTheSlotsItReplaces()
+		{
+			RuntimeMovieClip clip = StartHero();
+			clip.SetSkinData("red");
+			Run(1);
+			// The body and the red arm, without the gem.
+			Assert.Equal(8, MeshOf(clip).vertices.Length);
+			Assert.Equal(1, system.numSkeletons);
+			Assert.Empty(clip.FindChildSkeletons("gem"));
+
+			clip.SetSkinData("default");
+			Run(1);
+			Assert.Equal(2, system.numSkeletons);
+			Assert.Equal(2, system.numActivated);
+			MovieClipSkeleton gem = Assert.Single(clip.FindChildSkeletons("gem"));
+			Assert.Equal(gem.skeletonId, system.GetSlots(clip.skeletonId)[Badge].skeletonId);
+			Assert.Equal(12, MeshOf(clip).vertices.Length);
+		}
+
+		[Fact]
 		public void UnknownSkinsAndFeaturesThrowAndAnOutOfRangeIdOnlyWarns()
 		{
 			RuntimeMovieClip clip = StartHero();
@@ -56,9 +76,15 @@ namespace BelmeZa.Tests
 		public void CustomizeSwapsTheRegionASlotShows()
 		{
 			RuntimeMovieClip clip = StartHero();
+			// Without an atlas, a region of the atlas the slot has: the red arm.
+			system.Customize(clip.skeletonId, Arm, 1, 4);
+			Run(1);
+			Assert.Equal(new Vector2(0.75f, 1f), MeshOf(clip).uv[4]);
+			Assert.Same(clip.library.atlas.texture, system.GetSlots(clip.skeletonId)[Arm].texture);
+
 			MCTextureAtlas atlas = new MCTextureAtlas { texture = new Texture2D(128, 128), regions = new TextureRegion[5] };
 			atlas.regions[4] = new TextureRegion { left = 0.5f, top = 0.5f, right = 1f, bottom = 1f };
-			clip.Customize(Arm, 1, 4, atlas);
+			clip.Customize(Arm, 4, 4, atlas);
 			Run(1);
 
 			Slot arm = system.GetSlots(clip.skeletonId)[Arm];
@@ -74,9 +100,7 @@ namespace BelmeZa.Tests
 		public void AColourTweenReachesItsSlotsVerticesEveryFrame()
 		{
 			// Without the badge, nothing but the colour keyframes makes the mesh dirty.
-			MovieClipLibrary library = SampleLibrary.Build();
-			library.skeletons.armatures[0].skins[0].slots = new[] { library.skeletons.armatures[0].skins[0].slots[0] };
-			RuntimeMovieClip clip = StartHero(library: library);
+			RuntimeMovieClip clip = StartHero(library: WithoutBadge());
 			Assert.Equal("MovieClip/Less/Color/Normal", clip.GetComponent<MeshRenderer>().sharedMaterials[0].shader.name);
 
 			Run(1, 0.25f);
@@ -97,6 +121,25 @@ namespace BelmeZa.Tests
 				Near(1f + (SampleLibrary.ArmTint.multiplier.y - 1f) * progress, multipliers[vertex].y);
 			}
 			Assert.Equal(new Vector4(1f, 1f, 1f, 1f), multipliers[0]);
+		}
+
+		[Fact]
+		public void ABoneWithOneKeyframeAndNoColourTakesTheOriginalColour()
+		{
+			RuntimeMovieClip clip = StartHero(library: WithoutBadge());
+			Run(2);
+			// walk has one keyframe for the arm, without colour, and puts the arm first.
+			clip.GotoAndPlay("walk");
+			Run(1);
+			Assert.Equal(ColorTransform.originalColor, system.GetJoints(clip.skeletonId)[Arm].color);
+			List<Vector4> offsets = new List<Vector4>(), multipliers = new List<Vector4>();
+			MeshOf(clip).GetUVs(2, offsets);
+			MeshOf(clip).GetUVs(3, multipliers);
+			for (int vertex = 0; vertex < 4; ++vertex)
+			{
+				Assert.Equal(new Vector4(0f, 0f, 0f, 0f), offsets[vertex]);
+				Assert.Equal(new Vector4(1f, 1f, 1f, 1f), multipliers[vertex]);
+			}
 		}
 
 		[Fact]
@@ -121,7 +164,7 @@ namespace BelmeZa.Tests
 		[Fact]
 		public void ShadersAreFoundByNameAndReachTheMaterials()
 		{
-			RuntimeMovieClip clip = StartHero();
+			RuntimeMovieClip clip = StartHero(library: WithoutBadge());
 			ushort outline = system.InitShaders("Outline");
 			Assert.Equal(1, outline);
 			Assert.Equal(outline, system.InitShaders("Outline"));
@@ -133,6 +176,7 @@ namespace BelmeZa.Tests
 			Run(1);
 			Assert.Equal(outline, clip.shaderId);
 			Assert.Equal("Outline/Less/Color/Normal", clip.GetComponent<MeshRenderer>().sharedMaterials[0].shader.name);
+			Assert.Equal(MeshOf(clip).vertices.Length, MeshOf(clip).uv.Length);
 		}
 
 		[Fact]

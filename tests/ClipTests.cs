@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using BelmeZa.Example;
 using UnityEngine;
@@ -90,15 +91,42 @@ namespace BelmeZa.Tests
 		[Fact]
 		public void AHiddenBoneDropsItsSlotFromTheMesh()
 		{
-			RuntimeMovieClip clip = StartHero(mc => mc.featureMask = 1);
+			MovieClipLibrary library = WithoutBadge();
+			// walk leaves the arm in its place: only the hidden hat changes the mesh.
+			library.skeletons.armatures[0].anims[1].timelines[1].frames[0].zOrder = float.NaN;
+			RuntimeMovieClip clip = StartHero(mc => mc.featureMask = 1, library);
 			// walk has no timeline for the hat.
 			clip.GotoAndPlay("walk");
 			Run(1);
-			Assert.Equal(12, MeshOf(clip).vertices.Length);
+			Assert.Equal(8, MeshOf(clip).vertices.Length);
 			Assert.Equal(1, MeshOf(clip).subMeshCount);
 			clip.GotoAndPlay("idle");
 			Run(1);
-			Assert.Equal(16, MeshOf(clip).vertices.Length);
+			Assert.Equal(12, MeshOf(clip).vertices.Length);
+		}
+
+		[Fact]
+		public void AfterAZOrderChangeEachQuadShowsTheSlotNowDrawnThere()
+		{
+			MovieClipLibrary library = WithoutBadge();
+			// Halfway through idle the arm, which blends on its own, goes behind the body.
+			library.skeletons.armatures[0].skins[0].slots[0].blendMode = MovieClipSystem.ShaderBlend.Add;
+			library.skeletons.armatures[0].anims[0].timelines[1].frames[1].zOrder = -2f;
+			RuntimeMovieClip clip = StartHero(library: library);
+			Run(4);
+
+			Mesh mesh = MeshOf(clip);
+			Assert.Equal(2, system.GetOrder(clip.skeletonId)[0]);
+			Assert.Equal(new Vector2(0.5f, 1f), mesh.uv[0]);
+			Assert.Equal(new Vector2(0f, 1f), mesh.uv[4]);
+			List<Vector4> offsets = new List<Vector4>();
+			mesh.GetUVs(2, offsets);
+			Assert.Equal(SampleLibrary.ArmTint.offset.r, offsets[0].x);
+			Assert.Equal(0f, offsets[4].x);
+			Material[] materials = clip.GetComponent<MeshRenderer>().sharedMaterials;
+			Assert.Equal("MovieClip/Less/Color/Add", materials[0].shader.name);
+			Assert.Equal("MovieClip/Less/Color/Normal", materials[1].shader.name);
+			Assert.Equal(new[] { 0, 1, 2, 0, 2, 3 }, mesh.GetTriangles(0));
 		}
 
 		[Fact]

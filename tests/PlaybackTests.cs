@@ -1,5 +1,6 @@
 using System.Linq;
 using BelmeZa.Example;
+using UnityEngine;
 using Xunit;
 
 namespace BelmeZa.Tests
@@ -37,6 +38,38 @@ namespace BelmeZa.Tests
 			Assert.Equal(-1, clip.currentTimeMilSec);
 			Run(1);
 			Assert.Equal(125, clip.currentTimeMilSec);
+		}
+
+		[Fact]
+		public void AFadeInKeepsTheScaleOfBonesWithoutASlot()
+		{
+			RuntimeMovieClip clip = StartHero();
+			clip.GotoAndPlay("walk");
+			Run(1);
+			Vector3[] before = (Vector3[])MeshOf(clip).vertices.Clone();
+
+			// The root bone has no slot; walk's first frame is the pose it fades from.
+			clip.GotoAndPlay("walk", 0.2f);
+			Run(1);
+			Assert.All(system.GetJoints(clip.skeletonId), joint => Assert.Equal(1f, joint.transform.scaleX));
+			Run(1);
+			Assert.All(system.GetJoints(clip.skeletonId), joint => Assert.Equal(1f, joint.transform.scaleY));
+			Assert.Equal(before, MeshOf(clip).vertices);
+		}
+
+		[Fact]
+		public void ANestedClipKeepsItsParentsTimeFromItsFirstFrame()
+		{
+			RuntimeMovieClip clip = StartHero();
+			MovieClipSkeleton gem = clip.FindChildSkeleton("gem");
+			Record(gem);
+			for (int frame = 0; frame < 8; ++frame)
+			{
+				Assert.Equal(clip.currentTimeMilSec, gem.currentTimeMilSec);
+				Run(1);
+			}
+			Assert.Equal(0, gem.currentTimeMilSec);
+			Assert.Equal(new[] { "gem LoopCompleted" }, events.Where(e => e.StartsWith("gem")));
 		}
 
 		[Fact]
@@ -158,17 +191,21 @@ namespace BelmeZa.Tests
 			Assert.Equal(new[] { "hero Started", "hero Started", "hero FrameEvent:step" }, events);
 		}
 
-		[Fact]
-		public void AKeyframesActionPlaysThatAnimation()
+		[Theory]
+		[InlineData(true)]
+		[InlineData(false)]
+		public void AKeyframesActionPlaysThatAnimationAfterTheUpdate(bool threading)
 		{
+			system.enableThreading = threading;
 			MovieClipLibrary library = SampleLibrary.Build();
 			library.skeletons.armatures[0].anims[1].timelines[0].frames[1].action = "idle";
 			RuntimeMovieClip clip = StartHero(library: library);
 			clip.GotoAndPlay("walk");
 			Run(2);
 			Assert.Equal(1, clip.animDataId);
-			Run(1);
+			string log = Log(() => Run(1));
 			Assert.Equal(0, clip.animDataId);
+			Assert.DoesNotContain("[Error]", log);
 		}
 
 		[Fact]

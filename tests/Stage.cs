@@ -47,6 +47,16 @@ namespace BelmeZa.Tests
 			return clip;
 		}
 
+		/// <summary>
+		/// The sample without the badge: no nested clip makes the mesh dirty every frame.
+		/// </summary>
+		protected static MovieClipLibrary WithoutBadge()
+		{
+			MovieClipLibrary library = SampleLibrary.Build();
+			library.skeletons.armatures[0].skins[0].slots = new[] { library.skeletons.armatures[0].skins[0].slots[0] };
+			return library;
+		}
+
 		protected void Record(MovieClipSkeleton clip)
 		{
 			clip.Started += sender => events.Add(sender.skeletonName + " Started");
