@@ -229,19 +229,19 @@ namespace BelmeZa
 		}
 
 		/// <summary>
-		/// Runs the queued handlers per thread, in thread order, then sets count to zero. The array
-		/// holds workers.Length + 1 entries, one for each slice.
+		/// Runs the queued handlers per thread, in thread order, with those that a handler queues
+		/// (GotoAndStop onto an action), then sets count to zero. The array holds workers.Length + 1
+		/// entries, one for each slice.
 		/// </summary>
 		internal void TriggerEvents(FrameEvents[] fes)
 		{
 			int max = workers.Length + 1;
 			for (var i = 0; i < max; ++i)
 			{
-				var events = fes[i].events;
-				var count = fes[i].count;
-				for (var j = 0; j < count; ++j)
+				for (var j = 0; j < fes[i].count; ++j)
 				{
-					events[j].handler(movieClips[events[j].skeletonId], events[j].eventName);
+					var e = fes[i].events[j];
+					e.handler(movieClips[e.skeletonId], e.eventName);
 				}
 				fes[i].count = 0;
 			}
@@ -1622,7 +1622,9 @@ namespace BelmeZa
 				{
 					if (isParentActive)
 					{
+						updating = true;
 						UpdateAnimation(skeletonId, 0);
+						updating = false;
 						UpdateBones(skeletonId);
 					}
 				}

@@ -206,6 +206,21 @@ namespace BelmeZa.Tests
 			string log = Log(() => Run(1));
 			Assert.Equal(0, clip.animDataId);
 			Assert.DoesNotContain("[Error]", log);
+
+			// GotoAndStop onto the keyframe carries out its action after its zero-delta update.
+			Assert.Empty(Log(() => clip.GotoAndStop("walk", 400)));
+			Assert.False(clip.isPlaying);
+			Run(2);
+			Assert.Equal(0, clip.animDataId);
+			Assert.InRange(clip.currentTimeMilSec, 0, 999);
+			Assert.True(clip.isPlaying);
+
+			// Also from a handler, while the queued events run.
+			clip.FrameEvent += (sender, name) => sender.GotoAndStop("walk", 400);
+			Run(3);
+			Assert.Contains("hero FrameEvent:step", events);
+			Assert.Equal(0, clip.animDataId);
+			Assert.True(clip.isPlaying);
 		}
 
 		[Fact]
