@@ -29,6 +29,11 @@ namespace BelmeZa
 		public void OnBeforeSerialize()
 		{
 			int i = 0;
+			// A fresh instance, whose lookups were never assigned, packs empty tables.
+			boneLookup = boneLookup ?? new Dictionary<string, byte>();
+			skinLookup = skinLookup ?? new Dictionary<string, byte>();
+			featLookup = featLookup ?? new Dictionary<string, byte>();
+			animLookup = animLookup ?? new Dictionary<string, byte>();
 			lookupData = new string[boneLookup.Count + skinLookup.Count + featLookup.Count + animLookup.Count + 4];
 			foreach (IDictionary<string, byte> lookup in new[] { boneLookup, skinLookup, featLookup, animLookup })
 			{

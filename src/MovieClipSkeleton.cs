@@ -395,7 +395,7 @@ namespace BelmeZa
         public void GotoAndPlay(byte animId, float fadeInTime, float duration, short playTimes, bool playChildren, string[] synchChildren = null)
         {
             ActionOnChildren actionOnChildren = !playChildren ? ActionOnChildren.None : ActionOnChildren.PlaySameAnimAsParent;
-            this.GotoAndPlay(animId, fadeInTime, duration, playTimes, actionOnChildren, null);
+            this.GotoAndPlay(animId, fadeInTime, duration, playTimes, actionOnChildren, synchChildren);
         }
 
         public void GotoAndPlay(string label, float fadeInTime = -1f, float duration = -1f, short playTimes = -1, ActionOnChildren actionOnChildren = ActionOnChildren.PlaySameAnimAsParent, string[] synchChildren = null)

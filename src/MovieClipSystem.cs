@@ -270,8 +270,10 @@ namespace BelmeZa
 				running = false;
 				foreach (var t in workers)
 				{
-					workEvent[i++].Set();
+					workEvent[i].Set();
 					t.Join();
+					workEvent[i].Close();
+					doneEvent[i++].Close();
 				}
 				workers = null;
 				workEvent = null;
@@ -399,6 +401,7 @@ namespace BelmeZa
 			TriggerInternalEvents(internalEvents);
 			UpdateSync();
 			UploadMeshes();
+			TriggerEvents(frameEvents);
 		}
 
 		public float timeScale = 1f;
@@ -408,7 +411,7 @@ namespace BelmeZa
 		/// <summary>
 		/// Forces all libraries to be deleted from cache. This does not
 		/// affect currently active clips. Normally this call is not
-		/// needed.
+		/// needed. In the editor it refuses while clips are instantiated.
 		/// </summary>
 		public void ClearLibraryCache()
 		{
@@ -426,6 +429,7 @@ namespace BelmeZa
 				if (hasInstances)
 				{
 					m_Logger.LogError("Some movie clips are still used. You can't clear the library cache when there is still some movie clips instantiated", this);
+					return;
 				}
 			}
 

@@ -15,6 +15,8 @@ namespace BelmeZa
 		public void OnBeforeSerialize()
 		{
 			int i = 0;
+			// A fresh instance, whose lookup was never assigned, packs an empty table.
+			lookup = lookup ?? new Dictionary<string, byte>();
 			lookupData = new string[lookup.Count];
 			SkeletonUtilities.Pack(lookupData, lookup, ref i);
 		}

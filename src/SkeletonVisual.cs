@@ -140,8 +140,9 @@ namespace BelmeZa {
 		internal void UpdateMesh(Slot[] slots, ushort[] order, WholeFlag flags) {
 			var moveClipSystem = MovieClipSystem.instance;
 			var animation = (flags & WholeFlag.TransformModified) != 0;
-			var region = (flags & WholeFlag.UVModified) != 0;
-			var color = (flags & WholeFlag.ColorModified) != 0;
+			// A material change clears the mesh, so its UVs and colours are written again too.
+			var region = (flags & (WholeFlag.UVModified | WholeFlag.MaterialModified)) != 0;
+			var color = (flags & (WholeFlag.ColorModified | WholeFlag.MaterialModified)) != 0;
 			var material = (flags & WholeFlag.MaterialModified) != 0;
 
 			if (animation && isRoot) {
@@ -345,7 +346,7 @@ namespace BelmeZa {
         /// <summary>
         /// Call after FinishMesh. Clearing on a material change resets the submesh layout before
         /// the vertices are reassigned, so a changed vertex count does not conflict with the old
-        /// indices.
+        /// indices. The UVs and colours that the clear drops are then assigned again.
         /// </summary>
         internal void UploadMesh(ref WholeFlag flags) {
 			if ((flags & WholeFlag.MaterialModified) != 0)
@@ -353,11 +354,11 @@ namespace BelmeZa {
 
             mesh.vertices = vertices;
 
-            if ((flags & WholeFlag.UVModified) != 0)
+            if ((flags & (WholeFlag.UVModified | WholeFlag.MaterialModified)) != 0)
                 mesh.uv = uvs;
 
             // Colour multipliers go to UV channel 3 and offsets to channel 2.
-            if ((flags & WholeFlag.ColorModified) != 0  && ((flags & WholeFlag.NeedTransformColor) != 0)) {
+            if ((flags & (WholeFlag.ColorModified | WholeFlag.MaterialModified)) != 0  && ((flags & WholeFlag.NeedTransformColor) != 0)) {
                 mesh.SetUVs(3, colorMultipliers);
                 mesh.SetUVs(2, colorOffsets);
             }

@@ -231,7 +231,7 @@ namespace BelmeZa
 				{
 					time += (float)totalPlayTime;
 				}
-				currentPlayTimes = Mathf.CeilToInt(time / (float)totalPlayTime);
+				currentPlayTimes = Mathf.CeilToInt(time / (float)this.totalTimeMilSec);
 				if (currentPlayTimes == 0)
 				{
 					currentPlayTimes = 1;

@@ -107,6 +107,12 @@ namespace BelmeZa.Tests
 			AssertArmColour(clip, 0.5f);
 			Run(1, 0.125f);
 			AssertArmColour(clip, 0.75f);
+
+			// A new material with no colour change: the colours are sent again with the UVs.
+			clip.Stop();
+			system.Customize(clip.skeletonId, Arm, 1, 4);
+			Run(1);
+			AssertArmColour(clip, 0.75f);
 		}
 
 		void AssertArmColour(RuntimeMovieClip clip, float progress)

@@ -28,6 +28,16 @@ namespace BelmeZa.Tests
 			FrameData[] bodyFrames = hero.anims[0].timelines[0].frames;
 			Assert.True(bodyFrames[0].identity);
 			Assert.False(bodyFrames[1].identity);
+
+			// Fresh instances, whose lookups were never assigned, as the engine writes and reads them.
+			SkeletonData fresh = new SkeletonData { armatures = new ArmatureData[0] };
+			ArmatureData armature = new ArmatureData();
+			fresh.OnBeforeSerialize();
+			armature.OnBeforeSerialize();
+			fresh.OnAfterDeserialize();
+			armature.OnAfterDeserialize();
+			Assert.Empty(fresh.lookup);
+			Assert.Empty(armature.animLookup);
 		}
 
 		[Fact]
