@@ -15,7 +15,7 @@ namespace BelmeZa
 
         private RuntimeMovieClipFlag flags;
         private static TaggedLogger m_Logger = TaggedLogger.Get(typeof(MovieClipSkeleton).ToString());
-        internal ushort parentId = ushort.MaxValue;
+        internal ushort parentId = NULL_ID;
         internal byte parentSlotId = 0xff;
         internal readonly List<ushort> children = new List<ushort>();
         private Action m_CancelChildrenSync;
@@ -278,9 +278,9 @@ namespace BelmeZa
                         slots[slotId] = default(Slot);
                         slots[slotId].Init(slotId, this.skeletonId, ref slotDatas[slotDataId], atlas);
                         timelines[slotId].Init();
-                        // Clears bit 0x400 on a slot that the skin defines again. In the
+                        // Clears Unused on a slot that the skin defines again. In the
                         // non-customize branch, Disable takes the same flags by ref.
-                        boneFlags[slotId] &= ~(BoneFlag) 0x400;
+                        boneFlags[slotId] &= ~BoneFlag.Unused;
                         notInSkin = false;
                         break;
                     }
@@ -468,9 +468,9 @@ namespace BelmeZa
 
         protected void OnDestroy()
         {
-            // 0xffff marks a skeleton that is already released. The id is reset afterwards, so a
+            // NULL_ID marks a skeleton that is already released. The id is reset afterwards, so a
             // second call does nothing.
-            if (this.skeletonId != 0xffff)
+            if (this.skeletonId != NULL_ID)
             {
                 MovieClipSystem systemUnsafe = MovieClipSkeleton.systemUnsafe;
                 // Uses the unchecked accessor because the system may already be gone during
@@ -479,7 +479,7 @@ namespace BelmeZa
                 {
                     systemUnsafe.DeleteSkeleton(this.skeletonId);
                 }
-                this.skeletonId = 0xffff;
+                this.skeletonId = NULL_ID;
             }
         }
 
@@ -593,7 +593,7 @@ namespace BelmeZa
 
         public void UpdateTransform(byte boneId, Transform inTransform, bool orientation = false, bool scale = false)
         {
-            if (this.skeletonId == 0xffff)
+            if (this.skeletonId == NULL_ID)
             {
                 return;
             }
@@ -633,7 +633,7 @@ namespace BelmeZa
             BoneTransform3D info = new BoneTransform3D();
             // An unreleased skeleton and a valid bone are both required. Otherwise the default
             // BoneTransform3D is returned unchanged.
-            if (this.skeletonId != 0xffff)
+            if (this.skeletonId != NULL_ID)
             {
                 Bone[] bones = SmartSingleton<MovieClipSystem>.instance.GetBones(this.skeletonId);
                 if (boneId < bones.Length)
@@ -657,7 +657,7 @@ namespace BelmeZa
 
         public Vector3 GetBoneWorldPosition(byte boneId)
         {
-            if (this.skeletonId != 0xffff)
+            if (this.skeletonId != NULL_ID)
             {
                 Bone[] bones = SmartSingleton<MovieClipSystem>.instance.GetBones(this.skeletonId);
                 if (boneId < bones.Length)

@@ -641,9 +641,9 @@ namespace BelmeZa
 			if (maskFlag != 0)
 			{
 				var parentId = movieClips[skeletonId].parentId;
-				// 65535 means no parent. Dirty bits, the colour path and the vertex count bubble up,
+				// NULL_ID means no parent. Dirty bits, the colour path and the vertex count bubble up,
 				// so the parent rebuilds the slot that embeds this child.
-				if (parentId != 65535)
+				if (parentId != MovieClipSkeleton.NULL_ID)
 				{
 					flags[parentId] |= maskFlag;
 				}
@@ -666,7 +666,7 @@ namespace BelmeZa
 						numVertices += actSlots[i].numVertices;
 					}
 					visuals[skeletonId].numVertices = numVertices;
-					if (parentId != 65535)
+					if (parentId != MovieClipSkeleton.NULL_ID)
 					{
 						slots[parentId][movieClips[skeletonId].parentSlotId].numVertices = numVertices;
 					}
@@ -1015,7 +1015,7 @@ namespace BelmeZa
 			}
 
 			usedSkeletons[skeletonId] = mc.enabled;
-			childSkeletons[skeletonId] = mc.parentId != 65535;
+			childSkeletons[skeletonId] = mc.parentId != MovieClipSkeleton.NULL_ID;
 			// A new skeleton starts fully dirty so that its first frame builds the whole mesh.
 			flags[skeletonId] = dirtyFlags;
 			movieClips[skeletonId] = mc;
@@ -1064,9 +1064,9 @@ namespace BelmeZa
 		public void DeleteSkeleton(ushort skeletonId)
 		{
 			var mc = movieClips[skeletonId];
-			// The id is set to 0xFFFF first to mark the clip as deleted while its children are
+			// The id is set to NULL_ID first to mark the clip as deleted while its children are
 			// torn down.
-			mc.skeletonId = 0xFFFF;
+			mc.skeletonId = MovieClipSkeleton.NULL_ID;
 			int count = mc.children.Count;
 			if (count > 0)
 			{
@@ -1087,7 +1087,7 @@ namespace BelmeZa
 					}
 				}
 			}
-			if (mc.parentId != 65535 && !ReferenceEquals(null, movieClips[mc.parentId]))
+			if (mc.parentId != MovieClipSkeleton.NULL_ID && !ReferenceEquals(null, movieClips[mc.parentId]))
 			{
 				movieClips[mc.parentId].children.Remove(skeletonId);
 			}
@@ -1619,7 +1619,7 @@ namespace BelmeZa
 
 			// The pose is evaluated at zero delta only when the parent is active, or when there is
 			// no parent.
-			bool isParentActive = mc.parentId == 65535 || usedSkeletons[mc.parentId];
+			bool isParentActive = mc.parentId == MovieClipSkeleton.NULL_ID || usedSkeletons[mc.parentId];
 			if (interpolate)
 			{
 				if (update)

@@ -28,9 +28,9 @@ namespace BelmeZa
 
 		public bool isCreated
 		{
-			// ushort.MaxValue is the "no skeleton" sentinel; Initialize sets it and every skeleton
+			// NULL_ID is the "no skeleton" sentinel; Initialize sets it and every skeleton
 			// call below is guarded on it.
-			get { return skeletonId != ushort.MaxValue; }
+			get { return skeletonId != NULL_ID; }
 		}
 
 		public bool isInitialized
@@ -45,7 +45,7 @@ namespace BelmeZa
 		protected void Initialize()
 		{
 			if (isInitialized == false) {
-				skeletonId = ushort.MaxValue;
+				skeletonId = NULL_ID;
 				libraryId = 255;
 				skeletonDataId = 255;
 				skinDataId = 255;
@@ -63,14 +63,14 @@ namespace BelmeZa
 		
 		protected void OnEnable()
 		{
-			if (skeletonId != ushort.MaxValue) {
+			if (skeletonId != NULL_ID) {
                 system.EnableSkeleton(skeletonId);
 			}
 		}
 		
 		protected void OnDisable()
 		{
-			if (skeletonId != ushort.MaxValue) {
+			if (skeletonId != NULL_ID) {
                 MovieClipSystem sys = systemUnsafe;
 				// The system may already be gone during teardown, so this uses the unchecked
 				// accessor and a reference-null test.
@@ -154,7 +154,7 @@ namespace BelmeZa
 			Initialize();
 			
 			// A second Init on the same object would leak the first skeleton, so it is refused.
-			if (skeletonId != ushort.MaxValue) {
+			if (skeletonId != NULL_ID) {
 				m_Logger.LogFormat(LogType.Error, this, "RuntimeMovieClip already has a skeleton.");
 				return;
 			}

@@ -146,7 +146,7 @@ namespace BelmeZa {
                     if (allNodesUse) {
                         timelines[jointId].Hide(ref boneFlags[jointId]);
 
-						if (slots[jointId].skeletonId != ushort.MaxValue) {
+						if (slots[jointId].skeletonId != MovieClipSkeleton.NULL_ID) {
 							MovieClipSystem.instance.DisableSkeleton(slots[jointId].skeletonId);
 						}
 					}

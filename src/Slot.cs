@@ -1,7 +1,6 @@
 using UnityEngine;
 
 using Flag = BelmeZa.SkeletonFlag;
-using VisualType = BelmeZa.MovieClipSystem.ShaderType;
 
 namespace BelmeZa {
 	/// <summary>
@@ -61,9 +60,9 @@ namespace BelmeZa {
 
 				var dataPartId = data.visuals[i].regionId;
 
-				// Type 0 is a nested clip. Its skeleton gets its own disabled component on the
+				// An Armature visual is a nested clip. Its skeleton gets its own disabled component on the
 				// same GameObject and shares the parent's mesh and renderer.
-				if (data.visuals[i].type == 0) {
+				if (data.visuals[i].type == VisualType.Armature) {
 					var moveClipSystem = MovieClipSystem.instance;
 					var selfClip = moveClipSystem.GetMovieClip(skelId);
 					var go = selfClip.gameObject;

@@ -593,7 +593,7 @@ namespace BelmeZa
 			float eased = 1f;
 			if (easing > 1f)
 			{
-				eased = 0.5f * (1f - Mathf.Cos(progress * 3.1415927f));
+				eased = 0.5f * (1f - Mathf.Cos(progress * Mathf.PI));
 				easing -= 1f;
 			}
 			else if (easing > 0f)

@@ -77,12 +77,12 @@ namespace BelmeZa
 		/// </summary>
 		public static float NormalizeRotation(float rotation)
 		{
-			rotation = (rotation + 3.1415927f) % 6.2831855f;
+			rotation = (rotation + Mathf.PI) % PI_2;
 			if (rotation <= 0f)
 			{
-				rotation += 6.2831855f;
+				rotation += PI_2;
 			}
-			return rotation - 3.1415927f;
+			return rotation - Mathf.PI;
 		}
 
 		/// <summary>
