@@ -56,7 +56,7 @@ namespace BelmeZa
         {
             get
             {
-                MovieClipSystem instance = SmartSingleton<MovieClipSystem>.instance;
+                MovieClipSystem instance = MovieClipSystem.instance;
                 if (instance == null)
                 {
                     // Throws instead of returning null, so every public call fails loudly when no
@@ -71,7 +71,7 @@ namespace BelmeZa
         {
             get
             {
-                return SmartSingleton<MovieClipSystem>.instance;
+                return MovieClipSystem.instance;
             }
         }
 
@@ -472,12 +472,12 @@ namespace BelmeZa
             // second call does nothing.
             if (this.skeletonId != NULL_ID)
             {
-                MovieClipSystem systemUnsafe = MovieClipSkeleton.systemUnsafe;
+                MovieClipSystem sys = systemUnsafe;
                 // Uses the unchecked accessor because the system may already be gone during
                 // shutdown. In that case the id is still cleared.
-                if (!ReferenceEquals(systemUnsafe, null))
+                if (!ReferenceEquals(sys, null))
                 {
-                    systemUnsafe.DeleteSkeleton(this.skeletonId);
+                    sys.DeleteSkeleton(this.skeletonId);
                 }
                 this.skeletonId = NULL_ID;
             }
@@ -597,7 +597,7 @@ namespace BelmeZa
             {
                 return;
             }
-            Bone[] bones = SmartSingleton<MovieClipSystem>.instance.GetBones(this.skeletonId);
+            Bone[] bones = MovieClipSystem.instance.GetBones(this.skeletonId);
             if (boneId >= bones.Length)
             {
                 return;
@@ -635,7 +635,7 @@ namespace BelmeZa
             // BoneTransform3D is returned unchanged.
             if (this.skeletonId != NULL_ID)
             {
-                Bone[] bones = SmartSingleton<MovieClipSystem>.instance.GetBones(this.skeletonId);
+                Bone[] bones = MovieClipSystem.instance.GetBones(this.skeletonId);
                 if (boneId < bones.Length)
                 {
                     Vector3 position = new Vector3(bones[boneId].globalTransformBone.x, -bones[boneId].globalTransformBone.y, 0f);
@@ -659,7 +659,7 @@ namespace BelmeZa
         {
             if (this.skeletonId != NULL_ID)
             {
-                Bone[] bones = SmartSingleton<MovieClipSystem>.instance.GetBones(this.skeletonId);
+                Bone[] bones = MovieClipSystem.instance.GetBones(this.skeletonId);
                 if (boneId < bones.Length)
                 {
                     Vector3 position = new Vector3(bones[boneId].globalTransformBone.x, -bones[boneId].globalTransformBone.y, 0f);

@@ -159,10 +159,9 @@ namespace BelmeZa
 				return;
 			}
 
-			Mesh cachedMesh = new Mesh() {
+			Mesh mesh_ = new Mesh() {
 				name = "Movie Clip"
 			};
-			Mesh mesh_ = cachedMesh;
 			mesh_.MarkDynamic ();
 			MeshRenderer renderer_ = MovieClip.CreateRenderer(gameObject, mesh_);
 

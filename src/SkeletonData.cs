@@ -29,9 +29,7 @@ namespace BelmeZa
 			// the next serialize.
 			lookupData = null;
 
-			// TIP: optimization, mark identify transforms
-			int identity = 0;
-			int trs = 0;
+			// TIP: optimization, mark identity transforms
 			for (int af = 0; af < armatures.Length; ++af) {
 				ArmatureData armature = armatures[af];
 				for (int i0 = 0; i0 < armature.anims.Length; ++i0) {
@@ -44,9 +42,6 @@ namespace BelmeZa
 							// evaluation can skip them.
 							if (next.transform.IsIdentity()) {
 								next.flags |= FrameDataFlag.NoTransform;
-								++identity;
-							} else {
-								++trs;
 							}
 						}
 					}

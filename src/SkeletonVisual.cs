@@ -54,7 +54,7 @@ namespace BelmeZa {
 			if (value)
 				flags |= flag;
 			else
-				flags &= (VisualFlag) ~flag;
+				flags &= ~flag;
 		}
 
 		internal bool isRoot {

@@ -90,7 +90,7 @@ namespace BelmeZa
 			this.scale = data.scale;
 			this.offset = data.offset;
 			this.totalTimeMilSec = durationMilSec;
-			flags &= (BoneFlag)(~(BoneFlag.IsComplete | BoneFlag.TweenColor | BoneFlag.TweenTransform | BoneFlag.BlendEnabled | BoneFlag.SlotHidden));
+			flags &= ~(BoneFlag.IsComplete | BoneFlag.TweenColor | BoneFlag.TweenTransform | BoneFlag.BlendEnabled | BoneFlag.SlotHidden);
 			this.currentFrameIndex = -1;
 			this.previousFrameIndex = -1;
 			this.currentTimeMilSec = -1;
@@ -133,8 +133,8 @@ namespace BelmeZa
 			switch (this.frames.Length)
 			{
 			case 0:
-				flags &= (BoneFlag)(~BoneFlag.ColorChanged);
-				flags &= (BoneFlag)(~BoneFlag.BlendEnabled);
+				flags &= ~BoneFlag.ColorChanged;
+				flags &= ~BoneFlag.BlendEnabled;
 				return true;
 			case 1:
 				this.UpdateSingleFrame(ref joint, ref flags);
@@ -150,12 +150,12 @@ namespace BelmeZa
 		/// </summary>
 		public void UpdateSingleFrame(ref Joint joint, ref BoneFlag flags)
 		{
-			SmartSingleton<MovieClipSystem>.instance.ArriveAtFrame(ref joint, ref this.frames[0]);
+			MovieClipSystem.instance.ArriveAtFrame(ref joint, ref this.frames[0]);
 			flags |= BoneFlag.IsComplete;
-			flags &= (BoneFlag)(~(BoneFlag.TweenColor | BoneFlag.TweenTransform));
-			if ((int)(this.frames[0].flags & FrameDataFlag.Color) == 0)
+			flags &= ~(BoneFlag.TweenColor | BoneFlag.TweenTransform);
+			if ((this.frames[0].flags & FrameDataFlag.Color) == 0)
 			{
-				flags &= (BoneFlag)(~BoneFlag.BlendEnabled);
+				flags &= ~BoneFlag.BlendEnabled;
 				if (!ColorTransform.originalColor.IsEqual(ref joint.color))
 				{
 					flags |= BoneFlag.ColorChanged;
@@ -182,27 +182,27 @@ namespace BelmeZa
 		{
 			progress /= this.scale;
 			progress += this.offset;
-			float time = (float)this.totalTimeMilSec * progress;
+			float time = this.totalTimeMilSec * progress;
 			bool complete;
 			int currentPlayTimes;
 			// playTimes 0 loops forever, with time wrapped into [0, totalTimeMilSec).
 			if (playTimes == 0)
 			{
-				flags &= (BoneFlag)(~BoneFlag.IsComplete);
+				flags &= ~BoneFlag.IsComplete;
 				complete = false;
 				// Counts plays begun. Time 2500 with total 1000 gives 3, and time 0 gives 0, which
 				// is raised to 1.
-				currentPlayTimes = Mathf.CeilToInt(Mathf.Abs(time) / (float)this.totalTimeMilSec);
+				currentPlayTimes = Mathf.CeilToInt(Mathf.Abs(time) / this.totalTimeMilSec);
 				// The cast truncates toward zero, so -2500 becomes -500 and the next step lifts it
 				// to 500.
-				time -= (float)((int)(time / (float)this.totalTimeMilSec) * this.totalTimeMilSec);
+				time -= (int)(time / this.totalTimeMilSec) * this.totalTimeMilSec;
 				if (currentPlayTimes == 0)
 				{
 					currentPlayTimes = 1;
 				}
 				if (time < 0f)
 				{
-					time += (float)this.totalTimeMilSec;
+					time += this.totalTimeMilSec;
 				}
 			}
 			else
@@ -210,28 +210,28 @@ namespace BelmeZa
 				// Finite plays clamp at plus or minus playTimes*total and flag completion at
 				// either end, so backward playback finishes too.
 				int totalPlayTime = playTimes * this.totalTimeMilSec;
-				if (time >= (float)totalPlayTime)
+				if (time >= totalPlayTime)
 				{
-					time = (float)totalPlayTime;
+					time = totalPlayTime;
 					flags |= BoneFlag.IsComplete;
 					complete = true;
 				}
 				else if (time <= -(float)totalPlayTime)
 				{
-					time = (float)(-(float)totalPlayTime);
+					time = -(float)totalPlayTime;
 					flags |= BoneFlag.IsComplete;
 					complete = true;
 				}
 				else
 				{
-					flags &= (BoneFlag)(~BoneFlag.IsComplete);
+					flags &= ~BoneFlag.IsComplete;
 					complete = false;
 				}
 				if (time < 0f)
 				{
-					time += (float)totalPlayTime;
+					time += totalPlayTime;
 				}
-				currentPlayTimes = Mathf.CeilToInt(time / (float)this.totalTimeMilSec);
+				currentPlayTimes = Mathf.CeilToInt(time / this.totalTimeMilSec);
 				if (currentPlayTimes == 0)
 				{
 					currentPlayTimes = 1;
@@ -247,19 +247,19 @@ namespace BelmeZa
 					}
 					else
 					{
-						time = (float)this.totalTimeMilSec;
+						time = this.totalTimeMilSec;
 					}
 				}
 				else
 				{
-					time -= (float)((int)(time / (float)this.totalTimeMilSec) * this.totalTimeMilSec);
+					time -= (int)(time / this.totalTimeMilSec) * this.totalTimeMilSec;
 				}
 			}
 			// Same whole millisecond as the last call, so nothing moves and colour is reported
 			// unchanged.
 			if (this.currentTimeMilSec == (int)time)
 			{
-				flags &= (BoneFlag)(~BoneFlag.ColorChanged);
+				flags &= ~BoneFlag.ColorChanged;
 				return complete;
 			}
 			this.lastTimeMilSec = this.currentTimeMilSec;
@@ -276,21 +276,21 @@ namespace BelmeZa
 			// Frame arrival and tween setup run only when the keyframe index actually changed.
 			if (this.currentFrameIndex != -1 && this.currentFrameIndex != this.previousFrameIndex)
 			{
-				SmartSingleton<MovieClipSystem>.instance.ArriveAtFrame(ref joint, ref this.frames[(int)this.currentFrameIndex]);
+				MovieClipSystem.instance.ArriveAtFrame(ref joint, ref this.frames[this.currentFrameIndex]);
 				this.UpdateToNextFrame(ref joint, ref flags, playTimes, animPlayTimes, currentPlayTimes);
 				this.previousFrameIndex = this.currentFrameIndex;
 			}
-			bool tweenTransform = (flags & BoneFlag.TweenTransform) != (BoneFlag)0;
-			bool tweenColor = (flags & BoneFlag.TweenColor) != (BoneFlag)0;
+			bool tweenTransform = (flags & BoneFlag.TweenTransform) != 0;
+			bool tweenColor = (flags & BoneFlag.TweenColor) != 0;
 			if (tweenTransform || tweenColor)
 			{
 				// Fraction of the current keyframe elapsed. A frame at 200 lasting 100 with time
 				// 250 gives 0.5.
-				float tweenProgress = (float)(this.currentTimeMilSec - this.currentFramePositionMilSec) / (float)this.currentFrameDuration;
+				float tweenProgress = (float)(this.currentTimeMilSec - this.currentFramePositionMilSec) / this.currentFrameDuration;
 				// Easing 0 means linear, so the curve is skipped.
 				if (!this.tweenEasing.Equals(0f))
 				{
-					tweenProgress = BelmeZa.Timeline.GetEaseValue(tweenProgress, this.tweenEasing);
+					tweenProgress = GetEaseValue(tweenProgress, this.tweenEasing);
 				}
 				if (tweenTransform)
 				{
@@ -342,10 +342,10 @@ namespace BelmeZa
 				}
 				if (previousFrame != -1)
 				{
-					SmartSingleton<MovieClipSystem>.instance.ArriveAtFrame(ref joint, ref this.frames[(int)previousFrame]);
+					MovieClipSystem.instance.ArriveAtFrame(ref joint, ref this.frames[previousFrame]);
 				}
-				this.currentFrameDuration = this.frames[(int)this.currentFrameIndex].duration;
-				this.currentFramePositionMilSec = this.frames[(int)this.currentFrameIndex].position;
+				this.currentFrameDuration = this.frames[this.currentFrameIndex].duration;
+				this.currentFramePositionMilSec = this.frames[this.currentFrameIndex].position;
 				previousFrame = this.currentFrameIndex;
 				i++;
 			}
@@ -386,10 +386,10 @@ namespace BelmeZa
 				}
 				if (previousFrame != -1)
 				{
-					SmartSingleton<MovieClipSystem>.instance.ArriveAtFrame(ref joint, ref this.frames[(int)previousFrame]);
+					MovieClipSystem.instance.ArriveAtFrame(ref joint, ref this.frames[previousFrame]);
 				}
-				this.currentFrameDuration = this.frames[(int)this.currentFrameIndex].duration;
-				this.currentFramePositionMilSec = this.frames[(int)this.currentFrameIndex].position;
+				this.currentFrameDuration = this.frames[this.currentFrameIndex].duration;
+				this.currentFramePositionMilSec = this.frames[this.currentFrameIndex].position;
 				previousFrame = this.currentFrameIndex;
 				i++;
 			}
@@ -397,7 +397,7 @@ namespace BelmeZa
 
 		private void UpdateToNextFrame(ref Joint joint, ref BoneFlag flags, short playTimes, int animPlayTimes, int currentPlayTimes)
 		{
-			int nextFrameIndex = (int)(this.currentFrameIndex + 1);
+			int nextFrameIndex = this.currentFrameIndex + 1;
 			if (nextFrameIndex >= this.frames.Length)
 			{
 				nextFrameIndex = 0;
@@ -406,17 +406,17 @@ namespace BelmeZa
 			// On the last keyframe of the final play no tween is set up, so the bone holds its
 			// last pose rather than blending back to frame 0. The 0.999999 margin absorbs float
 			// rounding.
-			if (nextFrameIndex == 0 && playTimes != 0 && animPlayTimes >= (int)playTimes && ((float)((this.currentFramePositionMilSec + this.currentFrameDuration) / this.totalTimeMilSec + currentPlayTimes) - this.offset) * this.scale > 0.999999f)
+			if (nextFrameIndex == 0 && playTimes != 0 && animPlayTimes >= playTimes && ((this.currentFramePositionMilSec + this.currentFrameDuration) / this.totalTimeMilSec + currentPlayTimes - this.offset) * this.scale > 0.999999f)
 			{
 				this.tweenEasing = float.NaN;
 				tweenEnabled = false;
 			}
-			else if ((flags & BoneFlag.AutoTween) != (BoneFlag)0)
+			else if ((flags & BoneFlag.AutoTween) != 0)
 			{
 				this.tweenEasing = this.animTweenEasing;
 				if (float.IsNaN(this.tweenEasing))
 				{
-					this.tweenEasing = (float)this.frames[(int)this.currentFrameIndex].tweenEasing;
+					this.tweenEasing = this.frames[this.currentFrameIndex].tweenEasing;
 					if (float.IsNaN(this.tweenEasing))
 					{
 						tweenEnabled = false;
@@ -438,7 +438,7 @@ namespace BelmeZa
 			else
 			{
 				// Without AutoTween, a frame easing of NaN or 10 means no tween.
-				this.tweenEasing = (float)this.frames[(int)this.currentFrameIndex].tweenEasing;
+				this.tweenEasing = this.frames[this.currentFrameIndex].tweenEasing;
 				if (float.IsNaN(this.tweenEasing) || this.tweenEasing.Equals(10f))
 				{
 					this.tweenEasing = float.NaN;
@@ -451,12 +451,12 @@ namespace BelmeZa
 			}
 			// Colour counts if either end carries it, so blending to or from an uncoloured
 			// keyframe still happens.
-			bool hasColor = (this.frames[(int)this.currentFrameIndex].flags & FrameDataFlag.Color) != (FrameDataFlag)0 || (this.frames[nextFrameIndex].flags & FrameDataFlag.Color) != (FrameDataFlag)0;
+			bool hasColor = (this.frames[this.currentFrameIndex].flags & FrameDataFlag.Color) != 0 || (this.frames[nextFrameIndex].flags & FrameDataFlag.Color) != 0;
 			bool tweenTransform;
 			bool tweenColor;
 			if (tweenEnabled)
 			{
-				ref FrameData current = ref this.frames[(int)this.currentFrameIndex];
+				ref FrameData current = ref this.frames[this.currentFrameIndex];
 				ref FrameData next = ref this.frames[nextFrameIndex];
 				if (current.identity && next.identity)
 				{
@@ -512,9 +512,9 @@ namespace BelmeZa
 				// No transform tween, so the bone snaps to the keyframe pose with its pivot taken
 				// relative to originPivot.
 				flags &= ~BoneFlag.TweenTransform;
-				joint.transform = this.frames[(int)this.currentFrameIndex].transform;
-				joint.pivot.x = this.originPivot.x + this.frames[(int)this.currentFrameIndex].pivot.x;
-				joint.pivot.y = this.originPivot.y + this.frames[(int)this.currentFrameIndex].pivot.y;
+				joint.transform = this.frames[this.currentFrameIndex].transform;
+				joint.pivot.x = this.originPivot.x + this.frames[this.currentFrameIndex].pivot.x;
+				joint.pivot.y = this.originPivot.y + this.frames[this.currentFrameIndex].pivot.y;
 			}
 			// A colour tween is written every tick by UpdateTweenColor, so the static colour below
 			// is skipped.
@@ -523,14 +523,14 @@ namespace BelmeZa
 				flags |= (BoneFlag.ColorChanged | BoneFlag.BlendEnabled | BoneFlag.TweenColor);
 				return;
 			}
-			flags &= (BoneFlag)(~BoneFlag.TweenColor);
+			flags &= ~BoneFlag.TweenColor;
 			if (hasColor)
 			{
 				flags |= BoneFlag.BlendEnabled;
 				this.UpdateDisplayColor(ref joint, ref flags, this.currentFrameIndex);
 				return;
 			}
-			flags &= (BoneFlag)(~BoneFlag.BlendEnabled);
+			flags &= ~BoneFlag.BlendEnabled;
 			joint.color = ColorTransform.originalColor;
 		}
 
@@ -540,13 +540,13 @@ namespace BelmeZa
 		/// </summary>
 		private void UpdateDisplayColor(ref Joint joint, ref BoneFlag flags, short frameIndex)
 		{
-			if (this.frames[(int)frameIndex].color.IsEqual(ref joint.color))
+			if (this.frames[frameIndex].color.IsEqual(ref joint.color))
 			{
-				flags &= (BoneFlag)(~BoneFlag.ColorChanged);
+				flags &= ~BoneFlag.ColorChanged;
 				return;
 			}
 			flags |= BoneFlag.ColorChanged;
-			joint.color = this.frames[(int)frameIndex].color;
+			joint.color = this.frames[frameIndex].color;
 		}
 
 		/// <summary>
@@ -555,10 +555,10 @@ namespace BelmeZa
 		/// </summary>
 		private void UpdateTweenColor(ref Joint joint, float progress)
 		{
-			if ((int)(this.frames[(int)this.currentFrameIndex].flags & FrameDataFlag.Color) != 0)
+			if ((this.frames[this.currentFrameIndex].flags & FrameDataFlag.Color) != 0)
 			{
-				joint.color.offset = this.frames[(int)this.currentFrameIndex].color.offset + this.durationColor.offset * progress;
-				joint.color.multiplier = this.frames[(int)this.currentFrameIndex].color.multiplier + this.durationColor.multiplier * progress;
+				joint.color.offset = this.frames[this.currentFrameIndex].color.offset + this.durationColor.offset * progress;
+				joint.color.multiplier = this.frames[this.currentFrameIndex].color.multiplier + this.durationColor.multiplier * progress;
 				return;
 			}
 			joint.color.offset = this.durationColor.offset * progress;
@@ -567,7 +567,7 @@ namespace BelmeZa
 
 		private void UpdateTweenTransform(ref Joint joint, float progress)
 		{
-			this.Tween(ref joint, ref this.frames[(int)this.currentFrameIndex].transform, ref this.frames[(int)this.currentFrameIndex].pivot, progress);
+			this.Tween(ref joint, ref this.frames[this.currentFrameIndex].transform, ref this.frames[this.currentFrameIndex].pivot, progress);
 		}
 
 		private void Tween(ref Joint j, ref Transform2D t, ref Vector2 p, float progress)

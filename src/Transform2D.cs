@@ -45,7 +45,7 @@ namespace BelmeZa
 		/// <summary>
 		/// Position and skew add while scale multiplies. Minus reverses this.
 		/// </summary>
-		public void Add(ref BelmeZa.Transform2D t)
+		public void Add(ref Transform2D t)
 		{
 			this.x += t.x;
 			this.y += t.y;
@@ -55,7 +55,7 @@ namespace BelmeZa
 			this.scaleY *= t.scaleY;
 		}
 
-		public void Minus(ref BelmeZa.Transform2D t)
+		public void Minus(ref Transform2D t)
 		{
 			this.x -= t.x;
 			this.y -= t.y;
@@ -67,8 +67,8 @@ namespace BelmeZa
 
 		public void NormalizeRotation()
 		{
-			this.skewX = BelmeZa.Transform2D.NormalizeRotation(this.skewX);
-			this.skewY = BelmeZa.Transform2D.NormalizeRotation(this.skewY);
+			this.skewX = NormalizeRotation(this.skewX);
+			this.skewY = NormalizeRotation(this.skewY);
 		}
 
 		/// <summary>
