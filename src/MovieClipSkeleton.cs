@@ -87,9 +87,9 @@ namespace BelmeZa
                 // Only the direct children are updated. Grandchildren keep their own time scale.
                 if (this.applyTimeScaleOnChildrens)
                 {
-                    foreach (ushort num in this.children)
+                    foreach (ushort childId in this.children)
                     {
-                        system.SetTimeScale(num, value);
+                        system.SetTimeScale(childId, value);
                     }
                 }
             }
@@ -525,9 +525,9 @@ namespace BelmeZa
             system.Stop(this.skeletonId);
             // Stops only the direct children, and this happens whether or not
             // applyTimeScaleOnChildrens is set.
-            foreach (ushort num in this.children)
+            foreach (ushort childId in this.children)
             {
-                system.Stop(num);
+                system.Stop(childId);
             }
         }
 

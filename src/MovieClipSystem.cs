@@ -121,7 +121,7 @@ namespace BelmeZa
 			}
 		}
 
-		private void GetWorkerRange(int index, out int start, out int total)
+		private void GetWorkerRange(int index, out int start, out int end)
 		{
 			// Skeleton ids are split evenly across the worker threads plus the calling thread
 			// (workers.Length + 1 slices). The last slice, index == workers.Length, takes the
@@ -129,10 +129,10 @@ namespace BelmeZa
 			// and the caller covers 6-9.
 			int numTasks = lastSkeletonId / (workers.Length + 1);
 			start = index * numTasks;
-			total = start + numTasks;
-			if (index == workers.Length && total < lastSkeletonId)
+			end = start + numTasks;
+			if (index == workers.Length && end < lastSkeletonId)
 			{
-				total = lastSkeletonId;
+				end = lastSkeletonId;
 			}
 		}
 
@@ -529,26 +529,26 @@ namespace BelmeZa
 
 		internal void UpdateAnimations(int index)
 		{
-			GetWorkerRange(index, out var start, out var total);
+			GetWorkerRange(index, out var start, out var end);
 
 			// There are three passes over the same slice. Every animation is advanced before any
 			// bones are updated, and slot reordering comes last, after the bones have set the z
 			// orders.
-			for (ushort i = (ushort)start; i < total; ++i)
+			for (ushort i = (ushort)start; i < end; ++i)
 			{
 				if (usedSkeletons[i] && (flags[i] & SkeletonFlag.Playing) != 0)
 				{
 					UpdateAnimation(i);
 				}
 			}
-			for (int i = start; i < total; ++i)
+			for (int i = start; i < end; ++i)
 			{
 				if (usedSkeletons[i] && (flags[i] & SkeletonFlag.Playing) != 0)
 				{
 					UpdateBones(i);
 				}
 			}
-			for (int i = start; i < total; ++i)
+			for (int i = start; i < end; ++i)
 			{
 				if (usedSkeletons[i] && (flags[i] & SkeletonFlag.SlotOrderDirty) != 0)
 				{
@@ -651,12 +651,12 @@ namespace BelmeZa
 				{
 					ushort numVertices = 0;
 
-					var achFlags = boneFlags[skeletonId];
+					var boneFlags = this.boneFlags[skeletonId];
 					var actSlots = slots[skeletonId];
 					for (var i = 0; i < actSlots.Length; ++i)
 					{
 						// Hidden bones contribute no vertices and show no display (-1).
-						if ((achFlags[i] & BoneFlag.Hidden) != 0)
+						if ((boneFlags[i] & BoneFlag.Hidden) != 0)
 						{
 							actSlots[i].numVertices = 0;
 							actSlots[i].currentDisplay = -1;

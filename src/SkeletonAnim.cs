@@ -135,15 +135,15 @@ namespace BelmeZa {
 			// their slot is disabled.
 			for (int jointId = 0; jointId < boneFlags.Length; jointId++) {
 				if ((boneFlags[jointId] & BoneFlag.DeathUpdate) == 0) {
-					bool allNodesUse = true;
-					for (int transformIndex = 0; transformIndex < data.Length; transformIndex++) {
-						if (data[transformIndex].boneId == jointId) {
-							timelines[jointId].FadeIn(ref joints[jointId], ref boneFlags[jointId], ref data[transformIndex], totalTimeMilSec, fadeTotalTimeSec, tweenEasing);
-							allNodesUse = false;
+					bool noTimeline = true;
+					for (int timelineIndex = 0; timelineIndex < data.Length; timelineIndex++) {
+						if (data[timelineIndex].boneId == jointId) {
+							timelines[jointId].FadeIn(ref joints[jointId], ref boneFlags[jointId], ref data[timelineIndex], totalTimeMilSec, fadeTotalTimeSec, tweenEasing);
+							noTimeline = false;
 							break;
 						}
 					}
-                    if (allNodesUse) {
+                    if (noTimeline) {
                         timelines[jointId].Hide(ref boneFlags[jointId]);
 
 						if (slots[jointId].skeletonId != MovieClipSkeleton.NULL_ID) {

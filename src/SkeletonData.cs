@@ -30,18 +30,18 @@ namespace BelmeZa
 			lookupData = null;
 
 			// TIP: optimization, mark identity transforms
-			for (int af = 0; af < armatures.Length; ++af) {
-				ArmatureData armature = armatures[af];
-				for (int i0 = 0; i0 < armature.anims.Length; ++i0) {
-					AnimData anim = armature.anims[i0];
-					for (int ti = 0; ti < anim.timelines.Length; ++ti) {
-						TimeData timeData = anim.timelines[ti];
-						for (int f = 0; f < timeData.frames.Length; ++f) {
-							FrameData next = timeData.frames[f];
+			for (int armatureIndex = 0; armatureIndex < armatures.Length; ++armatureIndex) {
+				ArmatureData armature = armatures[armatureIndex];
+				for (int animIndex = 0; animIndex < armature.anims.Length; ++animIndex) {
+					AnimData anim = armature.anims[animIndex];
+					for (int timelineIndex = 0; timelineIndex < anim.timelines.Length; ++timelineIndex) {
+						TimeData timeData = anim.timelines[timelineIndex];
+						for (int frameIndex = 0; frameIndex < timeData.frames.Length; ++frameIndex) {
+							FrameData frame = timeData.frames[frameIndex];
 							// Frames whose transform is identity are flagged NoTransform so later
 							// evaluation can skip them.
-							if (next.transform.IsIdentity()) {
-								next.flags |= FrameDataFlag.NoTransform;
+							if (frame.transform.IsIdentity()) {
+								frame.flags |= FrameDataFlag.NoTransform;
 							}
 						}
 					}

@@ -138,7 +138,7 @@ namespace BelmeZa {
 		/// quad vertices before that pass.
 		/// </summary>
 		internal void UpdateMesh(Slot[] slots, ushort[] order, WholeFlag flags) {
-			var moveClipSystem = MovieClipSystem.instance;
+			var movieClipSystem = MovieClipSystem.instance;
 			var animation = (flags & WholeFlag.TransformModified) != 0;
 			// A material change clears the mesh, so its UVs and colours are written again too.
 			var region = (flags & (WholeFlag.UVModified | WholeFlag.MaterialModified)) != 0;
@@ -180,26 +180,26 @@ namespace BelmeZa {
 				// transform passes. vertexIndex still advances by the slot's numVertices below.
 				if (skeletonId != MovieClipSkeleton.NULL_ID) {
 					if (animation)
-						moveClipSystem.SetupChildVisual(skeletonId, ref this, ref slots[slotId], vertexIndex, flags);
+						movieClipSystem.SetupChildVisual(skeletonId, ref this, ref slots[slotId], vertexIndex, flags);
 
 				} else {
 					Vector2 pivot = slots[slotId].pivot;
 					var width = slots[slotId].width;
 					var height = slots[slotId].height;
 					var transform = slots[slotId].globalTransformMatrix;
-					var color2 = slots[slotId].color;
+					var quadColor = slots[slotId].color;
 
 					// Readjust with origin of base slot
 					transform.tx -= transform.a * pivot.x + transform.c * pivot.y;
 					transform.ty -= transform.b * pivot.x + transform.d * pivot.y;
 
-					BlendMode blend2;
+					BlendMode quadBlend;
 					if (isRoot) {
-						blend2 = slots[slotId].blendMode;
+						quadBlend = slots[slotId].blendMode;
                     } else {
-						blend2 = this.blend;
+						quadBlend = this.blend;
 						transform.Concat(ref this.matrix);
-						color2.Concat(ref this.color);
+						quadColor.Concat(ref this.color);
 					}
 
 					if (vertices == null) {
@@ -255,12 +255,12 @@ namespace BelmeZa {
 					// The colour lists exist only when the clip needs a colour transform. All four
 					// corners share one value.
 					if (color && !ReferenceEquals(colorOffsets, null)) {
-						colorOffsets[vertexIndex] = color2.offset;
+						colorOffsets[vertexIndex] = quadColor.offset;
 						colorOffsets[vertexIndex+1] = colorOffsets[vertexIndex];
 						colorOffsets[vertexIndex+2] = colorOffsets[vertexIndex];
 						colorOffsets[vertexIndex+3] = colorOffsets[vertexIndex];
 
-						colorMultipliers[vertexIndex] = color2.multiplier;
+						colorMultipliers[vertexIndex] = quadColor.multiplier;
 						colorMultipliers[vertexIndex+1] = colorMultipliers[vertexIndex];
 						colorMultipliers[vertexIndex+2] = colorMultipliers[vertexIndex];
 						colorMultipliers[vertexIndex+3] = colorMultipliers[vertexIndex];
@@ -272,7 +272,7 @@ namespace BelmeZa {
 						if (!Application.isPlaying && (materials[vertexIndex / 4] != null))
 							Object.DestroyImmediate(materials[vertexIndex / 4]);
 
-						materials[vertexIndex/4] = moveClipSystem.GetMaterial(slots[slotId].texture, shaderId, ztest, type, blend2);
+						materials[vertexIndex/4] = movieClipSystem.GetMaterial(slots[slotId].texture, shaderId, ztest, type, quadBlend);
 					}
 				}
 

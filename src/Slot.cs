@@ -63,8 +63,8 @@ namespace BelmeZa {
 				// An Armature visual is a nested clip. Its skeleton gets its own disabled component on the
 				// same GameObject and shares the parent's mesh and renderer.
 				if (data.visuals[i].type == VisualType.Armature) {
-					var moveClipSystem = MovieClipSystem.instance;
-					var selfClip = moveClipSystem.GetMovieClip(skelId);
+					var movieClipSystem = MovieClipSystem.instance;
+					var selfClip = movieClipSystem.GetMovieClip(skelId);
 					var go = selfClip.gameObject;
 					var comp = go.AddComponent<MovieClipSkeleton>();
 					comp.parentId = skelId;
@@ -72,16 +72,16 @@ namespace BelmeZa {
 					comp.enabled = false;
 
 					visuals[i].regionId = MovieClipSkeleton.NULL_ID;
-					visuals[i].skeletonId = moveClipSystem.CreateSkeleton(
+					visuals[i].skeletonId = movieClipSystem.CreateSkeleton(
 							comp,
 							selfClip.libraryId,
 							System.Convert.ToByte(dataPartId), 0, 0,
-							moveClipSystem.GetMesh(skelId),
-							moveClipSystem.GetRenderer(skelId)
+							movieClipSystem.GetMesh(skelId),
+							movieClipSystem.GetRenderer(skelId)
 						);
 
 					selfClip.children.Add(visuals[i].skeletonId);
-					moveClipSystem.GotoAndStop(visuals[i].skeletonId, 0, 0, -1, 0, -1, false, false);
+					movieClipSystem.GotoAndStop(visuals[i].skeletonId, 0, 0, -1, 0, -1, false, false);
 
 				} else {
 					visuals[i].atlas = atlas_;
@@ -164,7 +164,7 @@ namespace BelmeZa {
 			if (this.currentDisplay >= 0)
 				ClearCurrentDisplay();
 
-			var wasInvisible = this.currentDisplay;
+			var previousDisplay = this.currentDisplay;
 			this.currentDisplay = index;
 
 			if (this.currentDisplay >= 0) {
@@ -173,7 +173,7 @@ namespace BelmeZa {
 				InitCurrentDisplay();
 
 				// A slot becoming visible from hidden must be re-sorted.
-				if (wasInvisible == -1)
+				if (previousDisplay == -1)
 					flags |= Flag.ZOrderModified;
 			}
 
