@@ -4,7 +4,7 @@ namespace BelmeZa
 {
 	/// <summary>
 	/// Timeline sets and clears these bits with bitwise operations, so each value must stay a
-	/// distinct bit; DeathUpdate and Hidden are other names of Unused and SlotHidden.
+	/// distinct bit.
 	/// </summary>
 	[Flags]
 	public enum BoneFlag : ushort
@@ -20,8 +20,6 @@ namespace BelmeZa
 		NeedUpdate = 256,
 		SlotHidden = 512,
 		Unused = 1024,
-		DeathUpdate = Unused,
-		Hidden = SlotHidden,
 		IsSurfaceBone = 2048,
 		HasShear = 4096
 	}

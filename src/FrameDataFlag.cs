@@ -11,7 +11,6 @@ namespace BelmeZa
 		TweenScale = 1,
 		Visible = 2,
 		Color = 4,
-		Identity = 8,
-		NoTransform = Identity
+		Identity = 8
 	}
 }

@@ -656,7 +656,7 @@ namespace BelmeZa
 					for (var i = 0; i < actSlots.Length; ++i)
 					{
 						// Hidden bones contribute no vertices and show no display (-1).
-						if ((boneFlags[i] & BoneFlag.Hidden) != 0)
+						if ((boneFlags[i] & BoneFlag.SlotHidden) != 0)
 						{
 							actSlots[i].numVertices = 0;
 							actSlots[i].currentDisplay = -1;

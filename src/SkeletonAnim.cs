@@ -98,7 +98,7 @@ namespace BelmeZa {
 				flags &= ~SkeletonFlag.AutoTween;
 			}
 
-			if ((flags & SkeletonFlag.FixedTimeScale) == 0) {
+			if ((flags & SkeletonFlag.TimeScaleLocked) == 0) {
 				timeScale = timeScale_;
 			}
 			
@@ -134,7 +134,7 @@ namespace BelmeZa {
 			// Bones without a timeline in this anim are hidden, and any child skeleton attached to
 			// their slot is disabled.
 			for (int jointId = 0; jointId < boneFlags.Length; jointId++) {
-				if ((boneFlags[jointId] & BoneFlag.DeathUpdate) == 0) {
+				if ((boneFlags[jointId] & BoneFlag.Unused) == 0) {
 					bool noTimeline = true;
 					for (int timelineIndex = 0; timelineIndex < data.Length; timelineIndex++) {
 						if (data[timelineIndex].boneId == jointId) {

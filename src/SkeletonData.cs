@@ -38,10 +38,10 @@ namespace BelmeZa
 						TimeData timeData = anim.timelines[timelineIndex];
 						for (int frameIndex = 0; frameIndex < timeData.frames.Length; ++frameIndex) {
 							FrameData frame = timeData.frames[frameIndex];
-							// Frames whose transform is identity are flagged NoTransform so later
+							// Frames whose transform is identity are flagged Identity so later
 							// evaluation can skip them.
 							if (frame.transform.IsIdentity()) {
-								frame.flags |= FrameDataFlag.NoTransform;
+								frame.flags |= FrameDataFlag.Identity;
 							}
 						}
 					}

@@ -16,7 +16,6 @@ namespace BelmeZa
 		NeedFadeUpdate = 8,
 		AutoTween = 16,
 		TimeScaleLocked = 32,
-		FixedTimeScale = TimeScaleLocked,
 		SlotDirty = 64,
 		TransformModified = SlotDirty,
 		TexCoordDirty = 128,
