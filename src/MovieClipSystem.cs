@@ -62,11 +62,11 @@ namespace BelmeZa
 			InitThread();
 			int index = workerIndex = (int)parameter;
 
-			bool running;
+			bool working;
 			do
 			{
-				running = ThreadTick(UpdateAnimations, index);
-			} while (running);
+				working = ThreadTick(UpdateAnimations, index);
+			} while (working);
 		}
 
 		private bool ThreadTick(Action<int> action, int index)
@@ -1709,7 +1709,7 @@ namespace BelmeZa
 		}
 		#endregion
 		#region memory
-		private static BelmeZa.Logging.TaggedLogger m_Logger = BelmeZa.Logging.TaggedLogger.Get(typeof(MovieClipSystem).ToString());
+		private static TaggedLogger m_Logger = TaggedLogger.Get(typeof(MovieClipSystem).ToString());
 
 		private readonly IList<MovieClipLibrary> libraries = new List<MovieClipLibrary>();
 		private readonly IDictionary<string, byte> libraryLookup = new Dictionary<string, byte>();
