@@ -641,8 +641,8 @@ namespace BelmeZa
 			if (maskFlag != 0)
 			{
 				var parentId = movieClips[skeletonId].parentId;
-				// NULL_ID means no parent. Dirty bits, the colour path and the vertex count bubble up,
-				// so the parent rebuilds the slot that embeds this child.
+				// NULL_ID means no parent. Dirty bits, the colour path and the vertex count bubble
+				// up, so the parent rebuilds the slot that embeds this child.
 				if (parentId != MovieClipSkeleton.NULL_ID)
 				{
 					flags[parentId] |= maskFlag;

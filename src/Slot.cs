@@ -60,8 +60,8 @@ namespace BelmeZa {
 
 				var dataPartId = data.visuals[i].regionId;
 
-				// An Armature visual is a nested clip. Its skeleton gets its own disabled component on the
-				// same GameObject and shares the parent's mesh and renderer.
+				// An Armature visual is a nested clip. Its skeleton gets its own disabled component
+				// on the same GameObject and shares the parent's mesh and renderer.
 				if (data.visuals[i].type == VisualType.Armature) {
 					var movieClipSystem = MovieClipSystem.instance;
 					var selfClip = movieClipSystem.GetMovieClip(skelId);
